@@ -1,0 +1,356 @@
+namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
+{
+    using System.Collections.Generic;
+    using System.Text;
+    using System.Xml;
+    using System.IO;
+
+    internal class NumberingPartGenerator
+    {
+        private enum NumberingType {TrailingDecimalParens, Bullet};
+
+        private List<ListId> _ListIds;
+        private int _FirstAvailableId = -1;
+        private int _AbstractIdCounter = -1;
+
+        private class NumberingLevelWriter
+        {
+            public enum NumberingFormat {LowerRoman, LowerLetter, Decimal};
+            public enum NumberingText {TrailingPeriod, TrailingParen, SurroundingParens};
+            public enum NumberingJustification {Left, Center};
+
+            private readonly XmlRawWriter _Writer;
+
+            public int Indentation { get; set; }
+            public NumberingText Text { get; set; }
+            public NumberingJustification Justification { get; set; }
+            public NumberingFormat Format { get; set; }
+
+            public NumberingLevelWriter(XmlRawWriter writer)
+            {
+                _Writer = writer;
+            }
+
+            public void Write(int level)
+            {
+                _Writer.WriteStartElementWord("lvlOverride");
+                _Writer.WriteAttributeStringWord("ilvl", level.ToString());
+
+                _Writer.WriteStartElementWord("lvl");
+                _Writer.WriteAttributeStringWord("ilvl", level.ToString());
+
+                _Writer.WriteStartElementWord("startOverride");
+                _Writer.WriteAttributeStringWord("val", "1");
+                _Writer.WriteEndElement();
+
+                WriteNumberingFormatElement(_Writer, Format);
+                WriteNumberingLevelTextElement(_Writer, level, Text);
+                WriteNumberingJustificationElement(_Writer, Justification);
+
+                _Writer.WriteStartElementWord("pPr");
+                WriteNumberingIndentationElement(_Writer, Indentation);
+                _Writer.WriteEndElement();
+
+                _Writer.WriteEndElement();
+                _Writer.WriteEndElement();
+            }
+        
+            private static void WriteNumberingLevelTextElement(XmlRawWriter _Writer, int level, NumberingText numberingText)
+            {
+                _Writer.WriteStartElementWord("lvlText");
+                switch (numberingText)
+                {
+                    case NumberingText.TrailingParen:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "%" + (level + 1) + ")");
+                        break;
+                    }
+                    case NumberingText.TrailingPeriod:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "%" + (level + 1) + ".");
+                        break;
+                    }
+                    case NumberingText.SurroundingParens:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "(%" + (level + 1) + ")");
+                        break;
+                    }
+                }
+                _Writer.WriteEndElement();
+            }
+
+            private static void WriteNumberingFormatElement(XmlRawWriter _Writer, NumberingFormat numberingFormat)
+            {
+                _Writer.WriteStartElementWord("numFmt");
+                switch (numberingFormat)
+                {
+                    case NumberingFormat.Decimal:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "decimal");
+                        break;
+                    }
+                    case NumberingFormat.LowerLetter:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "lowerLetter");
+                        break;
+                    }
+                    case NumberingFormat.LowerRoman:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "lowerRoman");
+                        break;
+                    }
+                }
+                _Writer.WriteEndElement();
+            }
+
+            private static void WriteNumberingJustificationElement(XmlRawWriter _Writer, NumberingJustification numberingJustification)
+            {
+                _Writer.WriteStartElementWord("lvlJc");
+                switch (numberingJustification)
+                {
+                    case NumberingJustification.Left:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "left");
+                        break;
+                    }
+                    case NumberingJustification.Center:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "center");
+                        break;
+                    }
+                }
+                _Writer.WriteEndElement();
+            }
+
+            private static void WriteNumberingIndentationElement(XmlRawWriter _Writer, int indentation)
+            {
+                _Writer.WriteStartElementWord("ind");
+                _Writer.WriteAttributeStringWord("left", indentation.ToString());
+                _Writer.WriteAttributeStringWord("hanging", "360");
+                _Writer.WriteEndElement();
+            }
+        }
+
+        public NumberingPartGenerator(string input, string output)
+        {
+            InputPath = input;
+            OutputPath = output;
+        }
+
+        public NumberingPartGenerator(string output)
+        {
+            OutputPath = output;
+        }
+
+        public string InputPath { get; }
+
+        public string OutputPath { get; }
+
+        public int FirstFreeListIdNum
+        {
+            get
+            {
+                if (InputPath == null)
+                    return 1;
+                FindAvailableListIDs();
+                return _FirstAvailableId;
+            }
+        }
+
+        public Relation Relation { get; private set; }
+
+        public IEnumerable<ListId> ListIDs
+        {
+            set { _ListIds = value != null ? new List<ListId>(value) : new List<ListId>(); }
+        }
+
+        public void Generate()
+        {
+            var outputStream = File.Create(OutputPath);
+            if (InputPath == null)
+            {
+                GenerateNewNumberingPart(outputStream);
+                outputStream.Close();
+                return;
+            }
+            
+            ExistingNumberingPartInsertion(outputStream);
+            outputStream.Close();
+            File.Delete(InputPath);
+            File.Move(OutputPath, InputPath);
+        }
+        
+        private void FindAvailableListIDs()
+        {
+            if (_FirstAvailableId == -1)
+            {
+                List<int> abstractIds = new List<int>();
+                List<int> numIds = new List<int>();
+
+                using (var docStream = File.Open(InputPath, FileMode.Open))
+                {
+                    var xmlReader = XmlReader.Create(docStream);
+
+                    while (xmlReader.Read())
+                    {
+                        if (xmlReader.LocalName.Equals("abstractNum") && xmlReader.HasAttributes)
+                            abstractIds.Add(int.Parse(xmlReader.GetAttribute("w:abstractNumId")));
+                        if (xmlReader.LocalName.Equals("num")
+                            && xmlReader.HasAttributes)
+                            numIds.Add(int.Parse(xmlReader.GetAttribute("w:numId")));
+                        // get the last abstract Id and last numId from the file.  
+                    }
+                }
+
+                abstractIds.Sort();
+                numIds.Sort();
+
+                if (abstractIds.Count > 0)
+                    _AbstractIdCounter = abstractIds[abstractIds.Count - 1] + 1;
+                else
+                    _AbstractIdCounter = 1;
+
+                if (numIds.Count > 0)
+                    _FirstAvailableId = numIds[numIds.Count - 1] + 1;
+                else
+                    _FirstAvailableId = 1;
+            }
+        }
+
+        private void GenerateNewNumberingPart(FileStream outputStream)
+        {
+            var outputWriterSettings = new XmlWriterSettings
+            {
+                ConformanceLevel = ConformanceLevel.Auto
+            };
+
+            var xmlWriter = XmlWriter.Create(outputStream, outputWriterSettings);
+
+            _AbstractIdCounter = 0;
+
+            xmlWriter.WriteStartDocument();
+            xmlWriter.WriteStartElement("w", "numbering", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
+            // finish opening the ELement  
+            xmlWriter.WriteAttributeString("xmlns", "r", null, "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
+            xmlWriter.WriteAttributeString("xmlns", "v", null, "urn:schemas-microsoft-com:vml");
+            xmlWriter.WriteRaw(WriteAbstractNumberingItems());
+            xmlWriter.WriteRaw(WriteNumberingItems());
+            xmlWriter.WriteEndElement();
+            xmlWriter.WriteEndDocument();
+            xmlWriter.Flush();
+
+            var rel = new Relation {Path = Path.GetFileName(OutputPath), RelationType = RelationType.Numbering, ID = DocxGenerator.GenerateRelId()};
+            Relation = rel;
+        }
+
+        private void ExistingNumberingPartInsertion(FileStream outputStream)
+        {
+            var readerSettings = new XmlReaderSettings
+            {
+                CloseInput = true
+            };
+    
+            var rawWriter = new XmlRawWriter(outputStream);
+
+            using (Stream originalFile = File.Open(InputPath, FileMode.Open))
+            {
+                var xmlReader = XmlReader.Create(originalFile, readerSettings);
+
+                while (xmlReader.Read())
+                {
+                    if (xmlReader.IsStartElement() && xmlReader.LocalName == "numbering")
+                    {
+                        rawWriter.WriteShallowNode(xmlReader);
+                        //For bullet stuff to appear before the Numbering elements.
+                        rawWriter.WriteRaw(WriteAbstractNumberingItems());
+                    }
+                    else if (xmlReader.LocalName == "numbering")
+                    {
+                        rawWriter.WriteRaw(WriteNumberingItems());
+                        rawWriter.WriteShallowNode(xmlReader);
+                    }
+                    else
+                        rawWriter.WriteShallowNode(xmlReader);
+                }
+
+                rawWriter.Flush();
+            }
+        }
+
+        private string WriteAbstractNumberingItems()
+        {
+            var creator = new StringBuilder();
+            var idNumber = _AbstractIdCounter;
+
+            creator.Append(CreateAbstractNumberingElement(idNumber++));
+            creator.Append(CreateAbstractNumberingElement(idNumber++));
+
+            return creator.ToString();
+        }
+
+        private string WriteNumberingItems()
+        {
+            var creator = new StringBuilder();
+            var abstractIdCounter = _AbstractIdCounter;
+
+            foreach (var listId in _ListIds)
+            {
+                if (listId.Bullet)
+                    creator.Append(CreateNumElement(listId.IdNumber, abstractIdCounter));
+                else if (listId.Numbered)
+                    creator.Append(CreateNumElement(listId.IdNumber, abstractIdCounter));
+            }
+
+            return creator.ToString();
+        }
+
+        private string CreateAbstractNumberingElement(int abstractId)
+        {
+            var mutedAbstract = new StringBuilder();
+            var abstractWriter = new XmlRawWriter(mutedAbstract);
+
+            abstractWriter.WriteStartElementWord("abstractNum");
+            abstractWriter.WriteAttributeStringWord("abstractNumId", abstractId.ToString());
+            abstractWriter.WriteEndElement();
+
+            abstractWriter.Flush();
+
+            return mutedAbstract.ToString();
+        }
+
+        private string CreateNumElement(int id, int abstractId)
+        {
+            var mutedNum = new StringBuilder();
+            var numWriter = new XmlRawWriter(mutedNum);
+            numWriter.WriteStartElementWord("num");
+            numWriter.WriteAttributeStringWord("numId", id.ToString());
+            numWriter.WriteStartElementWord("abstractNumId");
+            numWriter.WriteAttributeStringWord("val", abstractId.ToString());
+            numWriter.WriteEndElement();
+            WriteNumberingDefinition(numWriter, NumberingType.TrailingDecimalParens);
+            numWriter.WriteEndElement();
+            numWriter.Flush();
+
+            return mutedNum.ToString();
+        }
+
+        private static void WriteNumberingDefinition(XmlRawWriter xmlWriter, NumberingType numberingType)
+        {
+            var levelWriter = new NumberingLevelWriter(xmlWriter)
+            {
+                Justification = NumberingLevelWriter.NumberingJustification.Left
+            };
+
+            for (var level = 0; level < 9; level++)
+            {
+                if (numberingType == NumberingType.TrailingDecimalParens)
+                {
+                    levelWriter.Format = NumberingLevelWriter.NumberingFormat.Decimal;
+                    levelWriter.Text = NumberingLevelWriter.NumberingText.TrailingParen;
+                    levelWriter.Indentation = 360 * (level + 1);
+                    levelWriter.Write(level);
+                }
+            }
+        }
+    }
+}

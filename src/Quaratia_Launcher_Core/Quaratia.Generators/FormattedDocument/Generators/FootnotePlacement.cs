@@ -1,0 +1,8 @@
+namespace Quaratia.Generators.FormattedDocument.Generators
+{
+	public enum FootnotePlacement
+	{
+		AtCorner,
+		InsideCorner,
+	}
+}

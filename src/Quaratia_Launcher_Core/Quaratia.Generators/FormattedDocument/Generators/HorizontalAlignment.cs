@@ -1,0 +1,10 @@
+namespace Quaratia.Generators.FormattedDocument
+{
+	public enum HorizontalAlignment
+	{
+		Left,
+		Right,
+		Center,
+		Justified,
+	}
+}

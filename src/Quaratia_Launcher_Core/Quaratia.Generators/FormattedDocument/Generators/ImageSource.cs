@@ -1,0 +1,8 @@
+namespace Quaratia.Generators.FormattedDocument
+{
+	public enum ImageSource
+	{
+		File,
+		Object,
+	}
+}

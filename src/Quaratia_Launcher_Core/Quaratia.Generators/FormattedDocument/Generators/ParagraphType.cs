@@ -1,0 +1,9 @@
+namespace Quaratia.Generators.FormattedDocument
+{
+	public enum ParagraphType
+	{
+		Normal,
+		Image,
+		Hidden,
+	}
+}
