@@ -187,7 +187,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
         private void WriteParagraph(Paragraph p)
         {
             _Writer.WriteStartElementWord("p");
-            if(p.Type == ParagraphType.Content)
+            if(p.Type == ParagraphType.Normal)
                 WriteParagraphProperties(p, WordOptions.StyleNormal.Replace(" ", ""));
             else if(p.Type == ParagraphType.Image)
                 WriteParagraphProperties(p, WordOptions.StyleImageParagraph.Replace(" ", ""));
@@ -949,7 +949,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
         {
             var rel = new Relation {ID = DocxGenerator.GenerateRelId()};
 
-            if(i.Source == ImageSource.FromPath)
+            if(i.Source == ImageSource.File)
                 StoreImageFromPath(i, rel);
             else
                 StoreImageFromObject(i, rel);

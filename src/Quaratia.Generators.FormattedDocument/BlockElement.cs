@@ -1,0 +1,14 @@
+using Quaratia.Generators.FormattedDocument.SpecModel;
+
+namespace Quaratia.Generators.FormattedDocument
+{
+	public abstract class BlockElement
+	{
+		public StylePropertySet StyleOverrides { get; } = new StylePropertySet();
+
+		public StylePropertySet GetEffectiveStyleOverrides()
+		{
+			return StyleOverrides.Count > 0 ? StyleOverrides : null;
+		}
+	}
+}

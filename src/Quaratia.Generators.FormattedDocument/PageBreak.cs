@@ -1,0 +1,6 @@
+namespace Quaratia.Generators.FormattedDocument
+{
+	public class PageBreak : InlineElement
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Quaratia.Generators.FormattedDocument
+{
+	public class RtfBlock : BlockElement
+	{
+		public string Data { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Quaratia.Generators
+{
+	public class PackageAggregateException : AggregateException
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Quaratia.Platform.Drawing
+{
+	public enum AxImageFormat
+	{
+		Png,
+	}
+}
