@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using Quaratia.DocumentAPI;
+using Quaratia.DocumentAPI.Widgets;
 using Quaratia.DocumentModel.SpecGen;
-using Quaratia.Generators.FormattedDocument;
+using Quaratia.Generators.FormattedDocument.Generators;
 using Quaratia.Generators.FormattedDocument.Generators.DocxGenerator;
 using Quaratia.Generators.Utils;
-using Quaratia.Platform.Drawing;
-using SkiaSharp;
+using Quaratia.Linq.Collections;
+using Quaratia.Platform.ObjectPersistanceContext.Annotations;
 
 namespace SpecExample
 {
@@ -22,11 +24,22 @@ namespace SpecExample
 			FileOperations.InitTempPath();
 			try
 			{
+				var spec = new SpecGenerator
+				{
+					RPDocument = BuildPrototype(),
+					Options = BuildOptions(),
+					DocProps = new DocumentProperties { Width = 12240, Height = 15840, LeftMargin = 1440, RightMargin = 1440, TopMargin = 1440, BottomMargin = 1440 }
+				};
+				spec.StatusUpdated += (sender, e) => Console.WriteLine($"{spec.PercentCompleted,5:0}% {spec.StatusMessage}");
+				spec.Start();
+				while (!spec.IsCompleted)
+					spec.Continue();
+
 				var generator = new DocxGenerator
 				{
 					InputDocumentPath = args[0],
 					OutputDocumentPath = Path.GetFullPath(args[1]),
-					Document = BuildDocument(),
+					Document = spec.Specification,
 					WordOptions = new WordSpecOptions()
 				};
 				generator.Generate();
@@ -42,74 +55,85 @@ namespace SpecExample
 			return 0;
 		}
 
-		private static Document BuildDocument()
+		private static RPDocument BuildPrototype()
 		{
-			var here = AppContext.BaseDirectory;
-			var section = new Section();
+			var document = new RPDocument();
 
-			section.AddBlockElement(new Heading { HeadingLevel = 0, Content = { new Run("Login page") } });
-			section.AddBlockElement(new Heading { HeadingLevel = 1, Content = { new Run("Overview") } });
+			var header = new RPMaster("Header");
+			var logo = header.Diagram.Add(new RPShape { Name = "Logo", Rectangle = new RPRectangle(10, 10, 120, 40) });
+			Annotate(header.Diagram, logo, "1", "Shows the company logo.");
+			header.Diagram.Add(new RPTextWidget { Name = "Title", Text = "Quaratia Shop", Rectangle = new RPRectangle(150, 20, 200, 24) });
 
-			var bold = new Run("bold");
-			bold.StyleOverrides.SetValue(StyleProperty.TextBold, true);
-			var italic = new Run("italic");
-			italic.StyleOverrides.SetValue(StyleProperty.TextItalic, true);
-			section.AddBlockElement(new Paragraph
+			var login = new RPPage("Login");
+			login.NotesAnnotation.SetPropertyValue("Default", new AxAttributedString("The user signs in here.\nNew users follow the register link."));
+			login.Interaction = new RPInteraction { InteractionDescription = "OnPageLoad: Set focus on User name" };
+			login.Diagram.Add(new RPMasterInstance { Name = "Header", Master = header, Rectangle = new RPRectangle(0, 0, 400, 60) });
+			var user = login.Diagram.Add(new RPTextWidget { Name = "User name", Text = "user@example.com", ToolTip = "Your e-mail address", Rectangle = new RPRectangle(40, 90, 200, 28) });
+			Annotate(login.Diagram, user, "1", "Required. An e-mail address.");
+			var button = login.Diagram.Add(new RPShape { Name = "Sign in", Rectangle = new RPRectangle(40, 140, 100, 30), Interaction = new RPInteraction { InteractionDescription = "OnClick: Open Home" } });
+			Annotate(login.Diagram, button, "2", "Signs the user in.");
+
+			var home = new RPPage("Home");
+			home.Diagram.Add(new RPMasterInstance { Name = "Header", Master = header, Rectangle = new RPRectangle(0, 0, 400, 60) });
+			var panel = home.Diagram.Add(new RPDynamicPanel { Name = "Offers", Rectangle = new RPRectangle(20, 80, 300, 150) });
+			Annotate(home.Diagram, panel, "1", "Rotates the offers every five seconds.");
+			foreach (var stateName in new[] { "Spring sale", "Summer sale" })
 			{
-				Content = { new Run("Some "), bold, new Run(" and "), italic, new Run(" text,"), new Tab(), new Run("a tab,"), new LineBreak(), new Run("and a second line.") }
-			});
+				var state = new RPPanelDiagram(panel, stateName);
+				var banner = state.Add(new RPShape { Name = stateName + " banner", Rectangle = new RPRectangle(10, 10, 260, 110) });
+				Annotate(state, banner, "1", "The " + stateName.ToLower() + " banner.");
+				panel.PanelStates.Add(state);
+			}
 
-			var numbered = new List { ListStyle = ListStyle.Numbered };
-			numbered.Add(new Paragraph { Content = { new Run("First step") } });
-			numbered.Add(new Paragraph { Content = { new Run("Second step") } });
-			var bullets = new List { ListStyle = ListStyle.Bulleted };
-			bullets.Add(new Paragraph { Content = { new Run("A point") } });
-			bullets.Add(numbered);
-			bullets.Add(new Paragraph { Content = { new Run("Another point") } });
-			section.AddBlockElement(bullets);
-
-			var table = new SpecTable { ColWidths = { 1500, 4000 } };
-			table.AddRow(Row("Footnote", "Description"));
-			var filled = Row("1", "The user name field");
-			foreach (var cell in filled.Cells)
-				cell.StyleOverrides.SetValue(StyleProperty.TableCellFillColor, new AxColor(255, 242, 204));
-			table.AddRow(filled);
-			section.AddBlockElement(table);
-
-			var pngCopy = Path.Combine(FileOperations.RunningInstanceTempPath, "example.png");
-			File.Copy(Path.Combine(here, "example.png"), pngCopy);
-			section.AddBlockElement(new Paragraph
-			{
-				Type = ParagraphType.Image,
-				Content = { new Image { Source = ImageSource.File, ImageData = pngCopy, Width = 120, Height = 60 } }
-			});
-
-			var drawn = new SKBitmap(160, 40);
-			using (var canvas = new SKCanvas(drawn))
-				canvas.Clear(new SKColor(70, 130, 180));
-			section.AddBlockElement(new Paragraph
-			{
-				Type = ParagraphType.Image,
-				Content = { new Image { Source = ImageSource.Object, ImageData = new SkiaImage(drawn), Width = 160, Height = 40 } }
-			});
-
-			section.AddBlockElement(new RtfBlock { Data = Path.Combine(here, "example.rtf") });
-
-			var document = new Document();
-			document.Sections.Add(section);
+			document.Packages.AddRange(new RPDiagramPackage[] { header, login, home });
+			var folder = new RPTreeMapNode(RPTreeMapNodeType.Folder, "Shop");
+			folder.ChildNodes.Add(new RPTreeMapNode(RPTreeMapNodeType.Page, login.PackageHandle));
+			folder.ChildNodes.Add(new RPTreeMapNode(RPTreeMapNodeType.Page, home.PackageHandle));
+			document.Sitemap.RootNodes.Add(folder);
+			document.Mastermap.RootNodes.Add(new RPTreeMapNode(RPTreeMapNodeType.Page, header.PackageHandle));
 			return document;
 		}
 
-		private static TableRow Row(params string[] texts)
+		private static void Annotate(RPDiagram diagram, RPWidget widget, string footnote, string description)
 		{
-			var row = new TableRow();
-			foreach (var text in texts)
+			var annotation = new RPAnnotation { Owner = widget, Footnote = footnote };
+			annotation.SetPropertyValue("Description", description);
+			diagram.Annotations.Add(annotation);
+		}
+
+		private static GeneratorSpecOptions BuildOptions()
+		{
+			var table = new AnnotationTableDefinition { IncludeHeader = true, Header = "Annotations", OnlyWidgetsWithFootnotes = true };
+			foreach (var column in new[] { "Footnote", "Label", "Description", "Interactions" })
+				table.Columns.Add(new SelectObject { TextValue = column, Selected = true });
+
+			var options = new GeneratorSpecOptions
 			{
-				var cell = new SpecTableCell();
-				cell.Content.Add(new Paragraph { Content = { new Run(text) } });
-				row.AddCells(new[] { cell });
-			}
-			return row;
+				GenerateEntireDocument = true,
+				GenerateAllMasters = true,
+				IncludePagesSection = true,
+				IncludePagesSectionHeader = true,
+				IncludeSitemapList = true,
+				IncludeSitemapHeader = true,
+				IncludeMastersSection = true,
+				IncludeMastersSectionHeader = true,
+				IncludeMasterList = true,
+				IncludeMasterListHeader = true,
+				IncludeMasterUsageReport = true,
+				IncludeMasterUsageHeader = true,
+				IncludeMasterUsagePagesHeader = true,
+				IncludePageInteractions = true,
+				IncludePageInteractionsHeader = true,
+				IncludeUsedMasters = true,
+				IncludeUsedMastersHeader = true,
+				ShowNoteNames = true,
+				IncludeDynamicPanelsAndRepeaters = true,
+				IncludeScreenshotSectionHeader = true,
+				ShowFootnotesOnScreenshot = true,
+				ShowBorderOnScreenshot = true
+			};
+			options.ContentTypeOrder.Add(new AxPair<ContentType, object>(ContentType.AnnotationTable, table));
+			return options;
 		}
 	}
 }

@@ -15,6 +15,8 @@ using Xunit;
 
 namespace Quaratia.Generators.Tests
 {
+	using Document = Quaratia.Generators.FormattedDocument.Document;
+
 	public class DocxGeneratorTests : IDisposable
 	{
 		private const string W = "xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"";

@@ -1,0 +1,6 @@
+namespace Quaratia.DocumentAPI.Widgets
+{
+	public class RPDropDownList : RPListObject
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Quaratia.DocumentAPI.Widgets
+{
+	public class RPListbox : RPListObject
+	{
+	}
+}

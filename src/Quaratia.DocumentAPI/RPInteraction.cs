@@ -1,0 +1,7 @@
+namespace Quaratia.DocumentAPI
+{
+	public class RPInteraction
+	{
+		public string InteractionDescription { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace Quaratia.DocumentAPI
+{
+	public enum RPMasterMode
+	{
+		Normal,
+		Placeholder,
+		SameLocationAsImplemented,
+		CustomWidget,
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Quaratia.DocumentAPI
+{
+	public readonly record struct RPPackageHandle(Guid Value);
+}

@@ -1,0 +1,11 @@
+using Quaratia.DocumentAPI.Widgets;
+
+namespace Quaratia.DocumentAPI
+{
+	public class RPRepeatableDiagram : RPDiagram
+	{
+		public RPRepeatableDiagram(RPRepeater repeater) : base(repeater, null)
+		{
+		}
+	}
+}

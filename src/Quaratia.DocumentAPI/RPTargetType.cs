@@ -1,0 +1,7 @@
+namespace Quaratia.DocumentAPI
+{
+	public enum RPTargetType
+	{
+		Page,
+	}
+}

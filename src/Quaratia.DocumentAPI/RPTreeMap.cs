@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Quaratia.DocumentAPI
+{
+	public class RPTreeMap
+	{
+		public List<RPTreeMapNode> RootNodes { get; } = new List<RPTreeMapNode>();
+	}
+}

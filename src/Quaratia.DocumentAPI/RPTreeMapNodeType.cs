@@ -1,0 +1,8 @@
+namespace Quaratia.DocumentAPI
+{
+	public enum RPTreeMapNodeType
+	{
+		Folder,
+		Page,
+	}
+}

@@ -1,0 +1,14 @@
+namespace Quaratia.DocumentModel.SpecGen
+{
+	public enum AnnotationTableSpecialField
+	{
+		None,
+		Label,
+		Footnotes,
+		Interactions,
+		ToolTip,
+		Text,
+		ListOptions,
+		LocationAndSize,
+	}
+}

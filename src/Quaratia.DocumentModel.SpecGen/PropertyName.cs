@@ -1,0 +1,7 @@
+namespace Quaratia.DocumentModel.SpecGen
+{
+	public class PropertyName
+	{
+		public string Name { get; set; }
+	}
+}

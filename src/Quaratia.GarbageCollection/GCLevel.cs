@@ -1,0 +1,7 @@
+namespace Quaratia.GarbageCollection
+{
+	public enum GCLevel
+	{
+		Medium,
+	}
+}

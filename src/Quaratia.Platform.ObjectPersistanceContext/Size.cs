@@ -1,0 +1,14 @@
+namespace Quaratia.Platform.ObjectPersistanceContext
+{
+	public struct Size
+	{
+		public Size(double width, double height)
+		{
+			Width = width;
+			Height = height;
+		}
+
+		public double Width { get; }
+		public double Height { get; }
+	}
+}
