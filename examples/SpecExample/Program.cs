@@ -2,7 +2,12 @@ using System;
 using System.IO;
 using Quaratia.DocumentAPI;
 using Quaratia.DocumentAPI.Widgets;
+using Quaratia.DocumentModel;
+using Quaratia.DocumentModel.Generators;
+using Quaratia.DocumentModel.Objects;
+using Quaratia.DocumentModel.Saving;
 using Quaratia.DocumentModel.SpecGen;
+using Quaratia.Generators.Generators;
 using Quaratia.Generators.FormattedDocument.Generators;
 using Quaratia.Generators.FormattedDocument.Generators.DocxGenerator;
 using Quaratia.Generators.Utils;
@@ -47,6 +52,11 @@ namespace SpecExample
 				Console.WriteLine("Written: " + generator.OutputDocumentPath);
 				Console.WriteLine("Missing styles: " + string.Join(", ", generator.MissingStyles ?? new string[0]));
 				Console.WriteLine("Marker found: " + !generator.InsertionIdNotFoundInDocument);
+
+				var reports = BuildReportConfiguration(Path.ChangeExtension(generator.OutputDocumentPath, null));
+				new CsvAnnotationReportGenerator().Generate(reports, new DocumentFile { Document = reports.CurrentDocument });
+				Console.WriteLine("Written: " + reports.PageReportPath);
+				Console.WriteLine("Written: " + reports.ObjectReportPath);
 			}
 			finally
 			{
@@ -134,6 +144,70 @@ namespace SpecExample
 			};
 			options.ContentTypeOrder.Add(new AxPair<ContentType, object>(ContentType.AnnotationTable, table));
 			return options;
+		}
+
+		private static CsvAnnotationReportGeneratorConfiguration BuildReportConfiguration(string basePath)
+		{
+			var document = new PersistableDocument();
+
+			var header = new MasterPackageInfo { PackageName = "Header" };
+			var headerFragment = new PageFragment(header);
+			var logo = headerFragment.DiagramObjects.Add(new DiagramObject { Name = "Logo", X = 10, Y = 10, Width = 120, Height = 40 });
+			AnnotateObject(headerFragment.Diagram, logo, "Shows the company logo.");
+			var slider = new MasterPackageInfo { PackageName = "Slider", Mode = MasterMode.CustomWidget };
+
+			var login = new PackageInfo { PackageName = "Login" };
+			login.ReferencedPackageIds.Add(header.PackageId);
+			var loginPage = new Page(login);
+			loginPage.Annotation.SetPropertyValue("Default", "The user signs in here.");
+			loginPage.IxMap.Add("OnPageLoad", "Set focus on User name");
+			var user = loginPage.DiagramObjects.Add(new DiagramObject { Name = "User name", Text = "user@example.com", ToolTip = "Your e-mail address", X = 40, Y = 90, Width = 200, Height = 28 });
+			AnnotateObject(loginPage.Diagram, user, "Required. An e-mail address.");
+			var country = loginPage.DiagramObjects.Add(new ListObject { Name = "Country", X = 40, Y = 130, Width = 200, Height = 24, Options = { "France", "Germany", "Italy" }, SelectedIndices = { 1 } });
+			AnnotateObject(loginPage.Diagram, country, "Defaults to the browser's country.");
+			var button = loginPage.DiagramObjects.Add(new DiagramObject { Name = "Sign in", Text = "Sign in", X = 40, Y = 170, Width = 100, Height = 30 });
+			button.IxMap.Add("OnClick", "Open Home");
+			AnnotateObject(loginPage.Diagram, button, "Signs the user in, then opens Home.");
+
+			var home = new PackageInfo { PackageName = "Home" };
+			var homePage = new Page(home);
+			var panel = homePage.DiagramObjects.Add(new DynamicPanel { Name = "Offers", X = 20, Y = 80, Width = 300, Height = 150 });
+			var state = new PanelDiagram(panel, "Spring sale");
+			panel.PanelDiagrams.Add(state);
+			var banner = state.DiagramObjects.Add(new DiagramObject { Name = "Banner", Text = "Spring sale, 20% off", X = 10, Y = 10, Width = 260, Height = 110 });
+			AnnotateObject(homePage.Diagram, banner, "Links to the sale.");
+
+			document.AddPackage(header, headerFragment);
+			document.AddPackage(slider, null);
+			document.AddPackage(login, loginPage);
+			document.AddPackage(home, homePage);
+			document.PageTree.Add(new DocumentTreeNode { FolderName = "Shop", ChildNodes = { new DocumentTreeNode { PackageId = login.PackageId }, new DocumentTreeNode { PackageId = home.PackageId } } });
+			document.MasterTree.Add(new DocumentTreeNode { PackageId = header.PackageId });
+			document.MasterTree.Add(new DocumentTreeNode { PackageId = slider.PackageId });
+
+			var configuration = new CsvAnnotationReportGeneratorConfiguration
+			{
+				CurrentDocument = document,
+				GenerateAllPages = true,
+				GenerateAllMasters = true,
+				IncludeCustomWidgetMasters = true,
+				GeneratePageReport = true,
+				PageReportPath = basePath + "-pages.csv",
+				GenerateObjectReport = true,
+				ObjectReportPath = basePath + "-objects.csv"
+			};
+			foreach (var column in new[] { "Page/Component number", "Page/Component", "Page/Component name", "Component behavior", "Interactions", "Default" })
+				configuration.NotesPropertyNameSelectObjects.Add(new SelectObject { TextValue = column, Selected = true });
+			foreach (var column in new[] { "Page/Component name", "Footnote number", "Name", "Label", "Interactions", "Tooltip", "List options", "Location and size", "Description" })
+				configuration.AnnotationPropertyNameSelectObjects.Add(new SelectObject { TextValue = column, Selected = true });
+			return configuration;
+		}
+
+		private static void AnnotateObject(Diagram diagram, DiagramObject owner, string description)
+		{
+			var annotation = new Annotation { OwnerId = owner.UniqueIdentifier };
+			annotation.SetPropertyValue("Description", description);
+			diagram.Annotations.Add(annotation);
 		}
 	}
 }

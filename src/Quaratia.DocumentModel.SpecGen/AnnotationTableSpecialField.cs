@@ -10,5 +10,16 @@ namespace Quaratia.DocumentModel.SpecGen
 		Text,
 		ListOptions,
 		LocationAndSize,
+		FieldObjectID,
+		FieldPackageID,
+		FieldPackageName,
+		FieldAnnotationNumber,
+		FieldNumber,
+		FieldName,
+		FieldInteraction,
+		FieldLabel,
+		FieldToolTip,
+		FieldListOption,
+		FieldLocationAndSize,
 	}
 }

@@ -3,5 +3,6 @@ namespace Quaratia.GarbageCollection
 	public enum GCLevel
 	{
 		Medium,
+		RootReference,
 	}
 }

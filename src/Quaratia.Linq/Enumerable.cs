@@ -76,6 +76,11 @@ namespace Quaratia.Linq
 			return System.Linq.Enumerable.ToList(source);
 		}
 
+		public static List<T> ToListSorted<T>(this IEnumerable<T> source, Comparison<T> comparison)
+		{
+			return System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(source, item => item, Comparer<T>.Create(comparison)));
+		}
+
 		public static Dictionary<TKey, TValue> ToDictionary<T, TKey, TValue>(this IEnumerable<T> source,
 			Func<T, TKey> keySelector, Func<T, TValue> valueSelector)
 		{

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using Quaratia.GarbageCollection;
 
 namespace Quaratia.Platform
@@ -8,6 +9,16 @@ namespace Quaratia.Platform
 		public IDisposable TrapAutoreleasePool(GCLevel level)
 		{
 			return new AutoreleasePool();
+		}
+
+		public void ShowMessageBox(string message, string caption, AxMessageBoxButtons buttons, AxMessageBoxIcon icon)
+		{
+			Console.Error.WriteLine(caption + ": " + message);
+		}
+
+		public void ShowUrlInDefaultBrowser(string url)
+		{
+			Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 		}
 
 		private class AutoreleasePool : IDisposable

@@ -1,0 +1,7 @@
+namespace Quaratia.DocumentModel.Objects
+{
+	public interface IDiagramObjectContainer
+	{
+		DiagramObjectCollection DiagramObjects { get; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace Quaratia.DocumentModel.Objects
+{
+	public class InlineLink : DiagramObject
+	{
+	}
+}

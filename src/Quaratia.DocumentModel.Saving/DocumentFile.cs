@@ -1,0 +1,7 @@
+namespace Quaratia.DocumentModel.Saving
+{
+	public class DocumentFile
+	{
+		public PersistableDocument Document { get; set; }
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace Quaratia.DocumentModel.Saving
+{
+	public class DocumentTreeNode
+	{
+		public Guid PackageId { get; set; }
+		public string FolderName { get; set; }
+		public List<DocumentTreeNode> ChildNodes { get; } = new List<DocumentTreeNode>();
+	}
+}

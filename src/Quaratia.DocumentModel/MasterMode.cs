@@ -1,0 +1,9 @@
+namespace Quaratia.DocumentModel
+{
+	public enum MasterMode
+	{
+		Normal,
+		Background,
+		CustomWidget,
+	}
+}

@@ -1,0 +1,12 @@
+namespace Quaratia.Platform
+{
+	public enum AxMessageBoxButtons
+	{
+		OK,
+	}
+
+	public enum AxMessageBoxIcon
+	{
+		Error,
+	}
+}
