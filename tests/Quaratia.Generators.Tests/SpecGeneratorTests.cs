@@ -9,6 +9,7 @@ using Quaratia.Generators.FormattedDocument.Generators;
 using Quaratia.Generators.FormattedDocument.Generators.DocxGenerator;
 using Quaratia.Generators.Utils;
 using Quaratia.Linq.Collections;
+using SkiaSharp;
 using Xunit;
 
 namespace Quaratia.Generators.Tests
@@ -285,6 +286,63 @@ namespace Quaratia.Generators.Tests
 			Assert.False(cancelled.Generate());
 			Assert.True(cancelled.IsCompleted);
 			Assert.Equal(40, cancelled.PercentCompleted);
+		}
+
+		private static List<Image> Images(Document document)
+		{
+			return Blocks(document).OfType<Paragraph>().SelectMany(p => p.Content).OfType<Image>().ToList();
+		}
+
+		private Document GenerateScreenshots(RPPage page, GeneratorSpecOptions options)
+		{
+			_Document.Packages.Add(page);
+			_Document.Sitemap.RootNodes.Add(new RPTreeMapNode(RPTreeMapNodeType.Page, page.PackageHandle));
+			options.ContentTypeOrder.Add(new AxPair<ContentType, object>(ContentType.Screenshot, null));
+			options.GenerateEntireDocument = false;
+			options.PageIdsToGenerate.Add(page.PackageHandle.Value);
+			options.IncludeMastersSection = false;
+			return Generate(options);
+		}
+
+		[Fact]
+		public void DrawsFootnoteMarkersBesideWidgetsAndInsideTableCells()
+		{
+			var page = new RPPage("Form");
+			var shape = page.Diagram.Add(new RPShape { Rectangle = new RPRectangle(50, 50, 100, 40) });
+			Annotate(page.Diagram, shape, "1", "");
+			Annotate(page.Diagram, shape, "2", "");
+			var table = page.Diagram.Add(new RPTable { Rectangle = new RPRectangle(50, 150, 100, 40) });
+			Annotate(page.Diagram, table.Add(new RPTableCell { Rectangle = new RPRectangle(0, 0, 100, 40) }), "3", "");
+			page.Diagram.Add(new RPShape { Rectangle = new RPRectangle(300, 300, 10, 10) });
+			var options = Options();
+			options.ShowFootnotesOnScreenshot = true;
+
+			using (var screenshot = SKBitmap.Decode((string)Images(GenerateScreenshots(page, options)).Single().ImageData))
+			{
+				var marker = new SKColor(255, 214, 0);
+				Assert.Equal(marker, screenshot.GetPixel(136, 36));
+				Assert.Equal(marker, screenshot.GetPixel(164, 36));
+				Assert.Equal(SKColors.White, screenshot.GetPixel(136, 60));
+				Assert.Equal(marker, screenshot.GetPixel(148, 152));
+				Assert.Equal(SKColors.White, screenshot.GetPixel(152, 152));
+			}
+		}
+
+		[Fact]
+		public void TakesAScreenshotPerAffectedAdaptiveView()
+		{
+			var page = new RPPage("Responsive");
+			var shape = page.Diagram.Add(new RPShape { Rectangle = new RPRectangle(0, 0, 300, 40) });
+			Annotate(page.Diagram, shape, "1", "");
+			var tablet = new RPAdaptiveView { Name = "Tablet" };
+			tablet.Rectangles[shape] = new RPRectangle(0, 0, 200, 40);
+			var phone = new RPAdaptiveView { Name = "Phone" };
+			page.AdaptiveViews.AddRange(new[] { tablet, phone });
+
+			var spec = GenerateScreenshots(page, Options());
+
+			Assert.Equal(new[] { "Responsive", "Base, Phone", "Tablet" }, Headings(spec));
+			Assert.Equal(new[] { 300, 200 }, Images(spec).Select(image => image.Width));
 		}
 	}
 }
