@@ -181,7 +181,7 @@ namespace SpecExample
 			document.AddPackage(slider, null);
 			document.AddPackage(login, loginPage);
 			document.AddPackage(home, homePage);
-			document.PageTree.Add(new DocumentTreeNode { FolderName = "Shop", ChildNodes = { new DocumentTreeNode { PackageId = login.PackageId }, new DocumentTreeNode { PackageId = home.PackageId } } });
+			document.PageTree.Add(new DocumentTreeNode { ChildNodes = { new DocumentTreeNode { PackageId = login.PackageId }, new DocumentTreeNode { PackageId = home.PackageId } } });
 			document.MasterTree.Add(new DocumentTreeNode { PackageId = header.PackageId });
 			document.MasterTree.Add(new DocumentTreeNode { PackageId = slider.PackageId });
 

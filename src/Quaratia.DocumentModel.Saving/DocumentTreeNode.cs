@@ -6,7 +6,6 @@ namespace Quaratia.DocumentModel.Saving
 	public class DocumentTreeNode
 	{
 		public Guid PackageId { get; set; }
-		public string FolderName { get; set; }
 		public List<DocumentTreeNode> ChildNodes { get; } = new List<DocumentTreeNode>();
 	}
 }

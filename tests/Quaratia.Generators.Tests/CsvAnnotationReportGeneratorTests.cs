@@ -52,7 +52,7 @@ namespace Quaratia.Generators.Tests
 			_Document.AddPackage(_Header, new PageFragment(_Header));
 			_Document.AddPackage(_Logo, null);
 			_Document.AddPackage(_Slider, null);
-			_Document.PageTree.Add(new DocumentTreeNode { FolderName = "Site", ChildNodes = { new DocumentTreeNode { PackageId = _Login.PackageId }, new DocumentTreeNode { PackageId = _Home.PackageId } } });
+			_Document.PageTree.Add(new DocumentTreeNode { ChildNodes = { new DocumentTreeNode { PackageId = _Login.PackageId }, new DocumentTreeNode { PackageId = _Home.PackageId } } });
 			foreach (var master in new[] { _Header, _Logo, _Slider })
 				_Document.MasterTree.Add(new DocumentTreeNode { PackageId = master.PackageId });
 		}
