@@ -2,14 +2,19 @@ namespace Quaratia.DocumentAPI.Widgets
 {
 	public class RPMenu : RPWidget
 	{
+		private RPTableCell _ParentCell;
+
 		public bool IsVertical { get; set; }
+
+		public RPMenu AddSubMenu(RPTableCell cell, RPMenu submenu)
+		{
+			submenu._ParentCell = cell;
+			return Add(submenu);
+		}
 
 		public RPTableCell GetParentCell()
 		{
-			var parent = Parent as RPWidget;
-			while (parent != null && !(parent is RPTableCell))
-				parent = parent.Parent as RPWidget;
-			return (RPTableCell)parent;
+			return _ParentCell;
 		}
 	}
 }

@@ -26,11 +26,6 @@ namespace Quaratia.Linq
 			return System.Linq.Enumerable.Count(source);
 		}
 
-		public static bool Contains<T>(this IEnumerable<T> source, T value)
-		{
-			return System.Linq.Enumerable.Contains(source, value);
-		}
-
 		public static T First<T>(this IEnumerable<T> source)
 		{
 			return System.Linq.Enumerable.First(source);

@@ -329,6 +329,34 @@ namespace Quaratia.Generators.Tests
 		}
 
 		[Fact]
+		public void ScreenshotsASubmenuBelowTheCellItOpensFrom()
+		{
+			var page = new RPPage("Menus");
+			var menu = page.Diagram.Add(new RPMenu { Name = "Main menu", Rectangle = new RPRectangle(0, 0, 200, 30) });
+			var menuTable = menu.Add(new RPTable { Rectangle = new RPRectangle(0, 0, 200, 30) });
+			var fileCell = menuTable.Add(new RPTableCell { Rectangle = new RPRectangle(0, 0, 100, 30) });
+			menuTable.Add(new RPTableCell { Rectangle = new RPRectangle(100, 0, 100, 30) });
+			var submenu = menu.AddSubMenu(fileCell, new RPMenu { IsVertical = true, Rectangle = new RPRectangle(0, 30, 100, 60) });
+			var submenuTable = submenu.Add(new RPTable { Rectangle = new RPRectangle(0, 0, 100, 60) });
+			Annotate(page.Diagram, submenuTable.Add(new RPTableCell { Rectangle = new RPRectangle(0, 0, 100, 30) }), "2", "");
+			submenuTable.Add(new RPTableCell { Rectangle = new RPRectangle(0, 30, 100, 30) });
+			var options = Options();
+			options.IncludeSubMenus = true;
+			options.ShowFootnotesOnScreenshot = true;
+
+			var spec = GenerateScreenshots(page, options);
+
+			Assert.Equal(new[] { "Menus", "Main menu" }, Headings(spec));
+			var image = Images(spec).Last();
+			Assert.Equal(new[] { 100, 90 }, new[] { image.Width, image.Height });
+			using (var screenshot = SKBitmap.Decode((string)image.ImageData))
+			{
+				Assert.Equal(new SKColor(255, 214, 0), screenshot.GetPixel(98, 32));
+				Assert.Equal(SKColors.White, screenshot.GetPixel(98, 2));
+			}
+		}
+
+		[Fact]
 		public void TakesAScreenshotPerAffectedAdaptiveView()
 		{
 			var page = new RPPage("Responsive");
