@@ -95,6 +95,12 @@ namespace SpecExample
 				panel.PanelStates.Add(state);
 			}
 
+			var menu = home.Diagram.Add(new RPMenu { Name = "Main menu", Rectangle = new RPRectangle(20, 250, 200, 30) });
+			var account = menu.Add(new RPTable { Rectangle = new RPRectangle(0, 0, 200, 30) }).Add(new RPTableCell { Name = "Account", Rectangle = new RPRectangle(0, 0, 100, 30) });
+			var submenu = menu.AddSubMenu(account, new RPMenu { IsVertical = true, Rectangle = new RPRectangle(0, 30, 100, 30) });
+			var signOut = submenu.Add(new RPTable { Rectangle = new RPRectangle(0, 0, 100, 30) }).Add(new RPTableCell { Name = "Sign out", Rectangle = new RPRectangle(0, 0, 100, 30) });
+			Annotate(home.Diagram, signOut, "2", "Signs the user out.");
+
 			document.Packages.AddRange(new RPDiagramPackage[] { header, login, home });
 			var folder = new RPTreeMapNode(RPTreeMapNodeType.Folder, "Shop");
 			folder.ChildNodes.Add(new RPTreeMapNode(RPTreeMapNodeType.Page, login.PackageHandle));
@@ -140,6 +146,7 @@ namespace SpecExample
 				IncludeDynamicPanelsAndRepeaters = true,
 				IncludeScreenshotSectionHeader = true,
 				ShowFootnotesOnScreenshot = true,
+				IncludeSubMenus = true,
 				ShowBorderOnScreenshot = true
 			};
 			options.ContentTypeOrder.Add(new AxPair<ContentType, object>(ContentType.AnnotationTable, table));
