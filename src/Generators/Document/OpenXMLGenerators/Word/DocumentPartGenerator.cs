@@ -154,10 +154,13 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             StringBuilder sb = new StringBuilder();
             using (var writer = new XmlRawWriter(sb))
             {
+                var outOfParagraph = true;
+                var inSectPr = true;
                 writer.WriteShallowNode(reader);
                 do
                 {
                     reader.Read();
+                    AddContAttrToBodyLvlSect(writer, reader, ref outOfParagraph, ref inSectPr);
                     writer.WriteShallowNode(reader);
 
                     switch (reader.LocalName)
@@ -273,9 +276,6 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             writer.WriteStartElementWord("p");
             writer.WriteStartElementWord("pPr");
             writer.WriteRaw(_PrecedingSection);
-            writer.WriteStartElementWord("type");
-            writer.WriteAttributeStringWord("val", "continuous");
-            writer.WriteEndElement();
             writer.WriteEndElement();
             writer.WriteEndElement();
         }
@@ -300,13 +300,16 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             }
             if (reader.LocalName == "p")
             {
-                outOfParagraph = !reader.IsStartElement();
+                outOfParagraph = !reader.IsStartElement() || reader.IsEmptyElement;
             }
-            if (inSectPr && outOfParagraph)
+            if (inSectPr && outOfParagraph && reader.NodeType == XmlNodeType.Element && reader.LocalName != "sectPr" && !reader.LocalName.EndsWith("Reference"))
             {
                 writer.WriteStartElementWord("type");
                 writer.WriteAttributeStringWord("val", "continuous");
                 writer.WriteEndElement();
+                inSectPr = false;
+                if (reader.LocalName == "type")
+                    reader.Skip();
             }
         }
         public enum DocumentPartStatus

@@ -92,14 +92,14 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
                 List<int> widths = s.ColWidths;
 
-                _Writer.WriteStartElementWord("col");
-                _Writer.WriteAttributeStringWord("w", widths[0].ToString());
-                _Writer.WriteAttributeStringWord("space", "720");
-                _Writer.WriteEndElement();
-
-                _Writer.WriteStartElementWord("col");
-                _Writer.WriteAttributeStringWord("w", widths[1].ToString());
-                _Writer.WriteEndElement();
+                for(int i = 0; i < s.NumCols; i++)
+                {
+                    _Writer.WriteStartElementWord("col");
+                    _Writer.WriteAttributeStringWord("w", widths[i].ToString());
+                    if(i < s.NumCols - 1)
+                        _Writer.WriteAttributeStringWord("space", "720");
+                    _Writer.WriteEndElement();
+                }
 
                 _Writer.WriteEndElement();
             }
@@ -172,7 +172,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
                     _ListItemStack.Push(list.ListStyle.Equals(ListStyle.Bulleted) ? ListId.CreateBulletListId() : ListId.CreateNumberedListId());
 
-                    WriteBlockElementLevel(list.ListItems);
+                    WriteBlockElementLevel(list.ListItems, wordStyle);
 
                     _ListIds.Add(_ListItemStack.Pop());
                 }
@@ -260,7 +260,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                     _Writer.WriteAttributeStringWord("val", "center");
                     break;
                 case HorizontalAlignment.Justified:
-                    _Writer.WriteAttributeStringWord("val", "distribute");
+                    _Writer.WriteAttributeStringWord("val", "both");
                     break;
                 case HorizontalAlignment.Left:
                     _Writer.WriteAttributeStringWord("val", "left");
@@ -329,7 +329,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             var rel = new Relation
             {
                 ID = DocxGenerator.GenerateRelId(),
-                Path = Path.GetFileName(rb.Data),
+                Path = GenerateImageFileName(".rtf"),
                 RelationType = RelationType.RTF
             };
 
@@ -573,8 +573,10 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
         private void WriteColumnBreak()
         {
+            _Writer.WriteStartElementWord("r");
             _Writer.WriteStartElementWord("br");
             _Writer.WriteAttributeStringWord("type", "column");
+            _Writer.WriteEndElement();
             _Writer.WriteEndElement();
         }
 
@@ -984,7 +986,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                 default:
                     throw new Exception("invalid extension for image");
             }
-            rel.Path = GenerateImageFileName(".png");
+            rel.Path = GenerateImageFileName(extension == ".jpeg" ? ".jpg" : extension);
             var newPath = Path.Combine(Path.Combine(TempDir, WorkingPath), rel.Path);
             File.Move((string)i.ImageData, newPath);
         }

@@ -15,8 +15,8 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
         private class NumberingLevelWriter
         {
-            public enum NumberingFormat {LowerRoman, LowerLetter, Decimal};
-            public enum NumberingText {TrailingPeriod, TrailingParen, SurroundingParens};
+            public enum NumberingFormat {LowerRoman, LowerLetter, Decimal, Bullet};
+            public enum NumberingText {TrailingPeriod, TrailingParen, SurroundingParens, Bullet};
             public enum NumberingJustification {Left, Center};
 
             private readonly XmlRawWriter _Writer;
@@ -36,12 +36,12 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                 _Writer.WriteStartElementWord("lvlOverride");
                 _Writer.WriteAttributeStringWord("ilvl", level.ToString());
 
-                _Writer.WriteStartElementWord("lvl");
-                _Writer.WriteAttributeStringWord("ilvl", level.ToString());
-
                 _Writer.WriteStartElementWord("startOverride");
                 _Writer.WriteAttributeStringWord("val", "1");
                 _Writer.WriteEndElement();
+
+                _Writer.WriteStartElementWord("lvl");
+                _Writer.WriteAttributeStringWord("ilvl", level.ToString());
 
                 WriteNumberingFormatElement(_Writer, Format);
                 WriteNumberingLevelTextElement(_Writer, level, Text);
@@ -75,6 +75,11 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                         _Writer.WriteAttributeStringWord("val", "(%" + (level + 1) + ")");
                         break;
                     }
+                    case NumberingText.Bullet:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "\u2022");
+                        break;
+                    }
                 }
                 _Writer.WriteEndElement();
             }
@@ -97,6 +102,11 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                     case NumberingFormat.LowerRoman:
                     {
                         _Writer.WriteAttributeStringWord("val", "lowerRoman");
+                        break;
+                    }
+                    case NumberingFormat.Bullet:
+                    {
+                        _Writer.WriteAttributeStringWord("val", "bullet");
                         break;
                     }
                 }
@@ -166,7 +176,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
         public void Generate()
         {
-            var outputStream = File.Create(OutputPath);
+            using var outputStream = File.Create(OutputPath);
             if (InputPath == null)
             {
                 GenerateNewNumberingPart(outputStream);
@@ -296,9 +306,9 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             foreach (var listId in _ListIds)
             {
                 if (listId.Bullet)
-                    creator.Append(CreateNumElement(listId.IdNumber, abstractIdCounter));
+                    creator.Append(CreateNumElement(listId.IdNumber, abstractIdCounter, NumberingType.Bullet));
                 else if (listId.Numbered)
-                    creator.Append(CreateNumElement(listId.IdNumber, abstractIdCounter));
+                    creator.Append(CreateNumElement(listId.IdNumber, abstractIdCounter + 1, NumberingType.TrailingDecimalParens));
             }
 
             return creator.ToString();
@@ -318,7 +328,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             return mutedAbstract.ToString();
         }
 
-        private string CreateNumElement(int id, int abstractId)
+        private string CreateNumElement(int id, int abstractId, NumberingType numberingType)
         {
             var mutedNum = new StringBuilder();
             var numWriter = new XmlRawWriter(mutedNum);
@@ -327,7 +337,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             numWriter.WriteStartElementWord("abstractNumId");
             numWriter.WriteAttributeStringWord("val", abstractId.ToString());
             numWriter.WriteEndElement();
-            WriteNumberingDefinition(numWriter, NumberingType.TrailingDecimalParens);
+            WriteNumberingDefinition(numWriter, numberingType);
             numWriter.WriteEndElement();
             numWriter.Flush();
 
@@ -347,6 +357,13 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                 {
                     levelWriter.Format = NumberingLevelWriter.NumberingFormat.Decimal;
                     levelWriter.Text = NumberingLevelWriter.NumberingText.TrailingParen;
+                    levelWriter.Indentation = 360 * (level + 1);
+                    levelWriter.Write(level);
+                }
+                else if (numberingType == NumberingType.Bullet)
+                {
+                    levelWriter.Format = NumberingLevelWriter.NumberingFormat.Bullet;
+                    levelWriter.Text = NumberingLevelWriter.NumberingText.Bullet;
                     levelWriter.Indentation = 360 * (level + 1);
                     levelWriter.Write(level);
                 }

@@ -38,6 +38,8 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
         {
             DocProps = new DocumentProperties();
             _TempDirectory = Path.Combine(FileOperations.RunningInstanceTempPath, "docxGenTemp");
+            if (Directory.Exists(_TempDirectory))
+                Directory.Delete(_TempDirectory, true);
             Directory.CreateDirectory(_TempDirectory);
         }
 

@@ -62,8 +62,6 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 						}
 						definition.Name = reader.GetAttribute("w:val");
 
-						writer.WriteShallowNode(reader);
-
 						styleDefs.Add(definition);
 						continue;
 					}
@@ -238,27 +236,27 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
 		private void GenerateDefaultHeading2Style(XmlRawWriter writer, string name, string id)
 		{
-			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"QuaratiaHeading2\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n            <w:outlineLvl w:val=\"1\" />\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:b/>\r\n\t\t\t<w:color w:val=\"auto\"/>\r\n\t\t\t<w:sz w:val=\"26\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
+			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"" + name + "\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n            <w:outlineLvl w:val=\"1\" />\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:b/>\r\n\t\t\t<w:color w:val=\"auto\"/>\r\n\t\t\t<w:sz w:val=\"26\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
 		}
 
 		private void GenerateDefaultHeading3Style(XmlRawWriter writer, string name, string id)
 		{
-			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"QuaratiaHeading3\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n\t\t\t<w:outlineLvl w:val=\"2\" />\r\n\t\t\t<w:spacing w:before=\"240\"/>\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:b/>\r\n\t\t\t<w:color w:val=\"auto\"/>\r\n\t\t\t<w:szCs w:val=\"20\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
+			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"" + name + "\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n\t\t\t<w:outlineLvl w:val=\"2\" />\r\n\t\t\t<w:spacing w:before=\"240\"/>\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:b/>\r\n\t\t\t<w:color w:val=\"auto\"/>\r\n\t\t\t<w:szCs w:val=\"20\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
 		}
 
 		private void GenerateDefaultHeading4Style(XmlRawWriter writer, string name, string id)
 		{
-			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"QuaratiaHeading4\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n            <w:outlineLvl w:val=\"3\" />\r\n\t\t\t<w:spacing w:before=\"240\"/>\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:b/>\r\n\t\t\t<w:i/>\r\n\t\t\t<w:color w:val=\"auto\"/>\r\n\t\t\t<w:sz w:val=\"20\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
+			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"" + name + "\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n            <w:outlineLvl w:val=\"3\" />\r\n\t\t\t<w:spacing w:before=\"240\"/>\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:b/>\r\n\t\t\t<w:i/>\r\n\t\t\t<w:color w:val=\"auto\"/>\r\n\t\t\t<w:sz w:val=\"20\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
 		}
 
 		private void GenerateDefaultImageParagraphStyle(XmlRawWriter writer, string name, string id)
 		{
-			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"QuaratiaImageParagraph\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n            <w:jc w:val=\"center\" />\r\n\t\t</w:pPr>\r\n\t</w:style>");
+			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"" + name + "\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n            <w:jc w:val=\"center\" />\r\n\t\t</w:pPr>\r\n\t</w:style>");
 		}
 
 		private void GenerateDefaultHiddenParagraphStyle(XmlRawWriter writer, string name, string id)
 		{
-			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"QuaratiaHiddenParagraph\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n\t\t\t<w:spacing w:before=\"0\" w:after=\"0\"/>\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:sz w:val=\"2\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
+			writer.WriteRaw("<w:style w:type=\"paragraph\" w:customStyle=\"1\" w:styleId=\"" + id + "\">\r\n\t\t<w:name w:val=\"" + name + "\"/>\r\n\t\t<w:basedOn w:val=\"Normal\"/>\r\n\t\t<w:rsid w:val=\"00DF0E9A\"/>\r\n\t\t<w:pPr>\r\n\t\t\t<w:spacing w:before=\"0\" w:after=\"0\"/>\r\n\t\t</w:pPr>\r\n\t\t<w:rPr>\r\n\t\t\t<w:sz w:val=\"2\"/>\r\n\t\t</w:rPr>\r\n\t</w:style>");
 		}
 
 		private void GenerateDefaultTableColumnHeader(XmlRawWriter writer, string name, string id)

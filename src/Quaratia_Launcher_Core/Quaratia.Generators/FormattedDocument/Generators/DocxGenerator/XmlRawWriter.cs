@@ -176,6 +176,11 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 		/// </summary>
 		public void WriteShallowNode(XmlReader reader)
 		{
+			if (_TagOpen)
+			{
+				_Writer.WriteRaw(">");
+				_TagOpen = false;
+			}
 			switch (reader.NodeType)
 			{
 				case XmlNodeType.Element:
@@ -246,9 +251,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 	{
 		public static void WriteShallowNode(XmlReader reader, XmlWriter writer)
 		{
-			using (reader)
 			{
-				using (writer)
 				{
 					if (reader == null)
 						throw new ArgumentNullException("reader");
