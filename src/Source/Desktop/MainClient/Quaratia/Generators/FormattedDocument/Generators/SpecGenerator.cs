@@ -931,7 +931,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 								objFootnotesCount =
 									anns.Where(
 											an => !StringAdditions.IsNullOrEmpty(an.Ann.Footnote) && 
-												(!Options.ExcludeFootnotesNotInTables || tableFootnotes.Contains(an.Ann.Footnote)) && an.Ann.Owner.Placed && an.Ann.Owner == currObj)
+												(!Options.ExcludeFootnotesNotInTables || tableFootnotes.Contains(an.Footnote)) && an.Ann.Owner.Placed && an.Ann.Owner == currObj)
 										.Count();
 								nthCurrObjFootnote = 0;
 							}
@@ -2120,6 +2120,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 			foreach (RPTreeMapNode childNode in node.ChildNodes)
 			{
 				CreateMastersListHelper(childNode, depth, packagesToInclude, p, isFirst);
+				isFirst = isFirst && !p.Content.Any();
 			}
 
 		}
