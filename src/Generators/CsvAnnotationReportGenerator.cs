@@ -51,6 +51,7 @@ namespace Quaratia.Generators.Generators {
                 }
             }
 
+            AnnInfo.PanelIds.Clear();
             var pageIds = GetPageIdsToGenerate();
             var masterIds = GetMasterIdsToGenerate(pageIds, file);
 
@@ -64,6 +65,7 @@ namespace Quaratia.Generators.Generators {
             }
             catch {
                 AxPlatform.Services.ShowMessageBox(Local.GetString("There was a problem generating the reports.\nPlease try again or contact support@quaratia.com."), Local.GetString("Error"), AxMessageBoxButtons.OK, AxMessageBoxIcon.Error);
+                return false;
             }
 
             try {
@@ -133,7 +135,7 @@ namespace Quaratia.Generators.Generators {
                 }
             }
 
-            var streamWriter = new StreamWriter(File.Create(reportPath), Encoding.Unicode);
+            using var streamWriter = new StreamWriter(File.Create(reportPath), Encoding.Unicode);
 
             streamWriter.Write(stringWriter.ToString());
 
@@ -257,7 +259,7 @@ namespace Quaratia.Generators.Generators {
                 }
             }
 
-            var streamWriter = new StreamWriter(File.Create(reportPath), Encoding.Unicode);
+            using var streamWriter = new StreamWriter(File.Create(reportPath), Encoding.Unicode);
 
             streamWriter.Write(stringWriter.ToString());
             streamWriter.Close();
@@ -364,7 +366,7 @@ namespace Quaratia.Generators.Generators {
                 _Frag = Obj.RootOwner;
             }
 
-            private static readonly List<DynamicPanel> PanelIds = new List<DynamicPanel>();
+            internal static readonly List<DynamicPanel> PanelIds = new List<DynamicPanel>();
 
             public string PackageName {
                 get {
@@ -564,7 +566,7 @@ namespace Quaratia.Generators.Generators {
         private string GetCsvEntry(string val) {
             // enclose anything that contains a comma, 
             // newline or linefeed in double quotes.
-            if (val.IndexOf(",") > -1 || val.IndexOf("\n") > -1 || val.IndexOf("\r") > -1 || val.Contains("\t")) {
+            if (val.IndexOf(",") > -1 || val.IndexOf("\n") > -1 || val.IndexOf("\r") > -1 || val.Contains("\t") || val.Contains("\"")) {
                 return "\"" + val.Replace("\"", "\"\"").Replace("\r", "") + "\"";
             }
             return val;

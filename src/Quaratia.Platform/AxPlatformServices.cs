@@ -18,7 +18,7 @@ namespace Quaratia.Platform
 
 		public void ShowUrlInDefaultBrowser(string url)
 		{
-			Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+			Process.Start(new ProcessStartInfo(url) { UseShellExecute = true })?.Dispose();
 		}
 
 		private class AutoreleasePool : IDisposable

@@ -176,7 +176,7 @@ namespace Quaratia.Generators.Tests
 			Console.SetError(error);
 			try
 			{
-				Assert.True(Generate(configuration));
+				Assert.False(Generate(configuration));
 			}
 			finally
 			{
