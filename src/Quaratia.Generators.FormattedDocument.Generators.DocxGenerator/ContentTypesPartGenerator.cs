@@ -1,5 +1,3 @@
-using AxSystemIO = System.IO.File;
-using DLFile = System.IO.File;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -49,15 +47,15 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
         public void Generate()
         {
             XmlDocument doc = new XmlDocument();
-            using (var myInput = AxSystemIO.Open(InputPath, FileMode.Open))
+            using (var myInput = File.Open(InputPath, FileMode.Open))
             {
                 doc.Load(myInput);
                 XPathNavigator navigator = doc.CreateNavigator();
                 WriteContentTypes(navigator);
                 doc.Save(OutputPath);
             }
-            DLFile.Delete(InputPath);
-            DLFile.Move(OutputPath, InputPath);
+            File.Delete(InputPath);
+            File.Move(OutputPath, InputPath);
         } 
 
         private void WriteContentTypes(XPathNavigator navigator)

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using System.Xml.XPath;
-using AxSystemIO = System.IO.File;
-using DLFile = System.IO.File;
 using System.IO;
 
 namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
@@ -93,7 +91,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             ScanDocument();
             using (var reader = XmlReader.Create(_InputPath))
             {
-                using (var writerStream = AxSystemIO.Create(OutputPath))
+                using (var writerStream = File.Create(OutputPath))
                 {
                     using (var writer = new XmlRawWriter(writerStream))
                     {
@@ -116,8 +114,8 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                     }
                 }
             }
-            DLFile.Delete(_InputPath);
-            DLFile.Move(OutputPath, _InputPath);
+            File.Delete(_InputPath);
+            File.Move(OutputPath, _InputPath);
         }
 
         private void GetDocumentXmlWriterProperties(DocumentXmlWriter docWriter)
