@@ -27,7 +27,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 		private List<Section> _MasterSections = new List<Section>(0);
 		private readonly List<Section> _Sections = new List<Section>(0); 		    	
 		private Section _CurSection = new Section();
-		private DirectoryInfo _tempImageDirectory;
+		private DirectoryInfo _TempImageDirectory;
 
 // ReSharper disable InconsistentNaming
 		private readonly AxColor TABLE_TITLES_FILL_COLOR = AxColor.LightGray; 
@@ -62,7 +62,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 
 		public SpecGenerator()
 		{
-			_tempImageDirectory = Directory.CreateDirectory(FileOperations.RunningInstanceTempPath + "tmpImgs");
+			_TempImageDirectory = Directory.CreateDirectory(FileOperations.RunningInstanceTempPath + "tmpImgs");
 		}
 
 		public string CurrentPageName { get; private set; }
@@ -191,7 +191,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 					headingSectionOffset++;
 				}
 
-				using (var pool = AxPlatform.Services.TrapAutoreleasePool(Quaratia.GarbageCollection.GCLevel.Medium))
+				using (AxPlatform.Services.TrapAutoreleasePool(Quaratia.GarbageCollection.GCLevel.Medium))
 				{
 					GeneratePage(_PagesToGenerate.Current, headingSectionOffset);
 				}
@@ -231,7 +231,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 						_MasterIntroDone = true;
 					}
 
-					using (var pool = AxPlatform.Services.TrapAutoreleasePool(Quaratia.GarbageCollection.GCLevel.Medium))
+					using (AxPlatform.Services.TrapAutoreleasePool(Quaratia.GarbageCollection.GCLevel.Medium))
 					{
 						GeneratePage(_MastersToGenerate.Current, headingSectionOffset);
 					}
@@ -644,8 +644,8 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 				}
 
 				AddToCurSec(String.IsNullOrEmpty(dp.Name)
-					? (Heading) DocumentFunctions.CreateHeading(Local.GetString("Unnamed"), headingLevel)
-					: (Heading) DocumentFunctions.CreateHeading(dp.Name, headingLevel));
+					? DocumentFunctions.CreateHeading(Local.GetString("Unnamed"), headingLevel)
+					: DocumentFunctions.CreateHeading(dp.Name, headingLevel));
 
 				bool isFirst = true;
 				foreach (RPPanelDiagram panel in dp.PanelStates)
@@ -679,11 +679,10 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 				}
 
 				AddToCurSec(String.IsNullOrEmpty(repeater.Name)
-					? (Heading) DocumentFunctions.CreateHeading(Local.GetString("Unnamed"), headingLevel)
-					: (Heading) DocumentFunctions.CreateHeading(repeater.Name, headingLevel));
+					? DocumentFunctions.CreateHeading(Local.GetString("Unnamed"), headingLevel)
+					: DocumentFunctions.CreateHeading(repeater.Name, headingLevel));
 
-				RPDiagram diagram = repeater.BaseDiagram;
-				GeneratePanelStatePage(diagram);
+				GeneratePanelStatePage(repeater.BaseDiagram);
 			}
 		}
 
@@ -783,10 +782,10 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 							AddToCurSec(DocumentFunctions.CreateHeading(labelName,  4));
 						}
 						dp.UpdateForAdaptiveView(mainView);
-						List<DiagramAnnotations> anns2 = GetAnnotationInfo(diagram, out _);
+						List<DiagramAnnotations> viewAnns = GetAnnotationInfo(diagram, out _);
 
-						GroupAnns(anns2, out var mainAnns2, out var _, out var _);
-						foreach (Paragraph pp in CreateScreenshotImageParagraphs(diagram, mainAnns2,
+						GroupAnns(viewAnns, out var viewMainAnns, out var _, out var _);
+						foreach (Paragraph pp in CreateScreenshotImageParagraphs(diagram, viewMainAnns,
 							tableFootnotes))
 						{
 							AddToCurSec(pp);
@@ -995,8 +994,8 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 			//1.3333 is the scale factor for the screenshot generation. 96/72 dpi.
 			double ptsPerPixel = 4.0 / 3.0;
 			//Max width = 5760. But then we need to divide that by 20 to get the pts...
-			double maxWidthInPts = ptsPerPixel * ((double) pageWidth * Options.MaxImageWidthPercent) / 20f;
-			maxImageHeightInPts = ptsPerPixel * ((double) pageHeight * Options.MaxImageHeightPercent) / 20f;
+			double maxWidthInPts = ptsPerPixel * (pageWidth * Options.MaxImageWidthPercent) / 20f;
+			maxImageHeightInPts = ptsPerPixel * (pageHeight * Options.MaxImageHeightPercent) / 20f;
 	
 			if (image.Width > maxWidthInPts)
 			{
@@ -1013,10 +1012,10 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 			return Math.Min(widthScaleFactor, heightScaleFactor);
 		}
 
-		private void SeperateMenuAndNonSubmenuWidgets(List<WidgetInfo> widgets, out List<WidgetInfo> nonSubmenus, out List<WidgetInfo> Submenus)
+		private void SeperateMenuAndNonSubmenuWidgets(List<WidgetInfo> widgets, out List<WidgetInfo> nonSubmenus, out List<WidgetInfo> submenus)
 		{
 			nonSubmenus = new List<WidgetInfo>();
-			Submenus = new List<WidgetInfo>();
+			submenus = new List<WidgetInfo>();
 			
 			foreach (var widget in widgets)
 			{
@@ -1025,7 +1024,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 					if (!IsHiddenTreeNode(widget.RPWidgetReference))
 						nonSubmenus.Add(widget);
 					if (widget.RPWidgetReference is RPMenu)
-						Submenus.Add(widget);
+						submenus.Add(widget);
 				}
 			}
 		}
@@ -1166,7 +1165,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 		{
 			RPTableCell parent = sub.GetParentCell();
 			// first table in submenu
-			RPTable indTable = ((RPWidget) sub).Widgets.OfType<RPTable>().First();
+			RPTable indTable = sub.Widgets.OfType<RPTable>().First();
 			var screenShotWidgets = new List<RPWidget>() {parent, parent.Widgets.FirstOrDefault(), sub, indTable};
 			screenShotWidgets.AddRange(indTable.WidgetsDeep);
 
@@ -1324,9 +1323,9 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 							string ixStr = diagram.Interaction.InteractionDescription;
 							AddToCurSec(DocumentFunctions.CreateHeading(diagram.PackageName,4));
 
-							Paragraph interactionPar1 = new Paragraph();
-							interactionPar1.AddInlineElement(new Run(ixStr));
-							AddToCurSec(interactionPar1);
+							Paragraph masterInteractionPar = new Paragraph();
+							masterInteractionPar.AddInlineElement(new Run(ixStr));
+							AddToCurSec(masterInteractionPar);
 
 							generatedMasters.Add(master.Master.PackageHandle);
 						}
@@ -1822,17 +1821,17 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 			if (heading != null)
 				returnValue.AddBlockElement(heading);
 
-			SpecTable Grid = DocumentFunctions.CreateTable();
-			Grid.ColWidths = GetColWidths(colFieldsList, width);
+			SpecTable grid = DocumentFunctions.CreateTable();
+			grid.ColWidths = GetColWidths(colFieldsList, width);
 
-			Grid.AddRow(CreateHeadingsRow(colFieldsList));
+			grid.AddRow(CreateHeadingsRow(colFieldsList));
 
 			foreach (var row in table)
 			{
-				Grid.AddRow(DocumentFunctions.CreateRow(row));
+				grid.AddRow(DocumentFunctions.CreateRow(row));
 			}
 
-			returnValue.AddBlockElement(Grid);
+			returnValue.AddBlockElement(grid);
 			return returnValue;
 		}
 
@@ -1841,15 +1840,15 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 			const double footnoteColumnWidth = 1.0;
 			const double generalColumnWidth = 2.0;
 			List<int> widths = new List<int>();
-			string footnaddition = AnnotationTableSpecialFieldFunctions.GetFriendlyName(AnnotationTableSpecialField.Footnotes);
+			string footnoteField = AnnotationTableSpecialFieldFunctions.GetFriendlyName(AnnotationTableSpecialField.Footnotes);
 			double totalWidth = 0;
 			int curInd = 0;
-			int footCount = -1;
+			int footnoteColumn = -1;
 			foreach (var cellName in colFieldsList)
 			{
-				if (cellName == footnaddition)
+				if (cellName == footnoteField)
 				{
-					footCount = curInd;
+					footnoteColumn = curInd;
 					totalWidth += footnoteColumnWidth;
 				}
 				else
@@ -1861,7 +1860,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 
 			for (int i = 0; i < colFieldsList.Count; i++)
 			{
-				widths.Add(i == footCount ? (int)(width * footnoteColumnWidth / totalWidth) : 
+				widths.Add(i == footnoteColumn ? (int)(width * footnoteColumnWidth / totalWidth) : 
 					(int)(width * generalColumnWidth / totalWidth));
 			}
 
@@ -1990,11 +1989,11 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 		private IEnumerable<RPPackageHandle> GetMasterIdsToGenerate(RPDocument doc)
 		{
 			AxSet<RPPackageHandle> returnVal;
-			AxSet<RPPackageHandle> returnValInt = new AxSet<RPPackageHandle>();
+			AxSet<RPPackageHandle> selectedMasters = new AxSet<RPPackageHandle>();
 			
 			if (Options.GenerateAllMasters)
 			{
-				returnValInt.Add(GetDepthFirstPackageIds(doc.Mastermap));
+				selectedMasters.Add(GetDepthFirstPackageIds(doc.Mastermap));
 			}
 			else
 			{
@@ -2004,22 +2003,22 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 				foreach (var packageHandle in sitemap)
 				{
 					if (idsFromGuids.Contains(packageHandle))
-						returnValInt.Add(packageHandle);
+						selectedMasters.Add(packageHandle);
 				}
 			}
 
 			if (Options.ExcludeCustomWidgets)
 			{
-				AxSet<RPPackageHandle> masterToRemove = new AxSet<RPPackageHandle>();
-				foreach (var packageHandle in returnValInt)
+				AxSet<RPPackageHandle> nonCustomWidgetMasters = new AxSet<RPPackageHandle>();
+				foreach (var packageHandle in selectedMasters)
 				{
 					if (((RPMasterPackageInfo) RPDocument.GetPackageInfo(packageHandle)).Mode != RPMasterMode.CustomWidget)
 					{
-						masterToRemove.Add(packageHandle);
+						nonCustomWidgetMasters.Add(packageHandle);
 					}
 				}
 
-				returnValInt = masterToRemove;
+				selectedMasters = nonCustomWidgetMasters;
 			}
 
 			if (Options.OnlyGenerateUsedMasters)
@@ -2031,9 +2030,9 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 					GetRecursiveUsedMasters(returnVal, packageHandle);
 				}
 
-				returnVal.Intersection(returnValInt);
+				returnVal.Intersection(selectedMasters);
 			}
-			else returnVal = returnValInt; //Messy but I don't changed originals
+			else returnVal = selectedMasters; //Messy but I don't changed originals
 
 			return GetDepthFirstPackageIds(doc.Mastermap).Where(id => returnVal.Contains(id));
 		}
@@ -2058,10 +2057,10 @@ namespace Quaratia.Generators.FormattedDocument.Generators
 				AddToCurSec(DocumentFunctions.CreateHeading(Options.MasterListHeader, headingLevel));
 			}
 
-			AxSet<RPPackageHandle> generatedMastersInt = new AxSet<RPPackageHandle>(generatedMasters);
+			AxSet<RPPackageHandle> generatedMasterSet = new AxSet<RPPackageHandle>(generatedMasters);
 
 			Paragraph p = new Paragraph();
-			CreateMastersList(doc.Mastermap, generatedMastersInt, p);
+			CreateMastersList(doc.Mastermap, generatedMasterSet, p);
 			AddToCurSec(p);
 		}
 		
