@@ -51,7 +51,7 @@ namespace Quaratia.Generators.Generators {
                 }
             }
 
-            AnnInfo.PanelIds.Clear();
+            AnnInfo.UnnamedPanels.Clear();
             var pageIds = GetPageIdsToGenerate();
             var masterIds = GetMasterIdsToGenerate(pageIds, file);
 
@@ -366,7 +366,7 @@ namespace Quaratia.Generators.Generators {
                 _Frag = Obj.RootOwner;
             }
 
-            internal static readonly List<DynamicPanel> PanelIds = new List<DynamicPanel>();
+            internal static readonly List<DynamicPanel> UnnamedPanels = new List<DynamicPanel>();
 
             public string PackageName {
                 get {
@@ -403,10 +403,10 @@ namespace Quaratia.Generators.Generators {
                 if (panel.Name.Any()) {
                     return panel.Name;
                 }
-                if (!PanelIds.Contains(panel)) {
-                    PanelIds.Add(panel);
+                if (!UnnamedPanels.Contains(panel)) {
+                    UnnamedPanels.Add(panel);
                 }
-                return $"Dynamic Panel {PanelIds.IndexOf(panel) + 1}";
+                return $"Dynamic Panel {UnnamedPanels.IndexOf(panel) + 1}";
             }
         }
 
@@ -414,11 +414,11 @@ namespace Quaratia.Generators.Generators {
             GenerateObjectReportForAnnLinkList(s, GetOrderedAnnInfos(p), columns);
         }
 
-        private void GenerateObjectReportForAnnLinkList(StringWriter s, IEnumerable<AnnInfo> annlinklist, ArrayList columns) {
+        private void GenerateObjectReportForAnnLinkList(StringWriter s, IEnumerable<AnnInfo> annInfos, ArrayList columns) {
             var line = "";
             var empty = true;
 
-            foreach (var ai in annlinklist) {
+            foreach (var ai in annInfos) {
                 var index = 0;
 
                 foreach (var col in columns) {
@@ -527,15 +527,15 @@ namespace Quaratia.Generators.Generators {
             }
 
             if (!_GeneratorConfiguration.IncludeCustomWidgetMasters) {
-                var melist = new ArrayList();
+                var nonCustomWidgetMasters = new ArrayList();
                 foreach (var masterId in allMasters) {
-                    var master = (MasterPackageInfo) ((PersistableDocument) file.Document).GetPackageInfo(masterId);
+                    var master = (MasterPackageInfo) file.Document.GetPackageInfo(masterId);
                     if (master.Mode != MasterMode.CustomWidget) {
-                        melist.Add(masterId);
+                        nonCustomWidgetMasters.Add(masterId);
                     }
                 }
 
-                allMasters = (Guid[]) melist.ToArray(typeof (Guid));
+                allMasters = (Guid[]) nonCustomWidgetMasters.ToArray(typeof (Guid));
             }
 
             return allMasters;
@@ -548,8 +548,8 @@ namespace Quaratia.Generators.Generators {
         /// <param name="pkgId">The package id.</param>
         /// <param name="file">The file.</param>
         private void AddUsedMasters(ArrayList usedMasters, Guid pkgId, DocumentFile file) {
-            foreach (var pId in ((PersistableDocument) file.Document).GetPackageInfo(pkgId).GetLoadedPackageIds(true, false)) {
-                if (((PersistableDocument) file.Document).GetPackageInfo(pId).PackageTypeName == "Quaratia:Master" &&
+            foreach (var pId in file.Document.GetPackageInfo(pkgId).GetLoadedPackageIds(true, false)) {
+                if (file.Document.GetPackageInfo(pId).PackageTypeName == "Quaratia:Master" &&
                     !usedMasters.Contains(pId)) {
                     usedMasters.Add(pId);
                     AddUsedMasters(usedMasters, pId, file);
