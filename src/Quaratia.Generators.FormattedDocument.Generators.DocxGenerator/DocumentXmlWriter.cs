@@ -1019,7 +1019,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             {
                 if(be is Paragraph)
                 {
-                    ((be as Paragraph)).AddInlineElement(il);
+                    (be as Paragraph).AddInlineElement(il);
                     return true;
                 }
             }

@@ -25,11 +25,11 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             return new ListId(_IdNumberCounter++, false);
         }
 
-        private ListId(int id, bool IsBullet)
+        private ListId(int id, bool isBullet)
         {
             IdNumber = id;
-            Bullet = IsBullet;
-            Numbered = !IsBullet;
+            Bullet = isBullet;
+            Numbered = !isBullet;
         }
     }
 }

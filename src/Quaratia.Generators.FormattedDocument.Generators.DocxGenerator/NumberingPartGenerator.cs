@@ -55,89 +55,89 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
                 _Writer.WriteEndElement();
             }
         
-            private static void WriteNumberingLevelTextElement(XmlRawWriter _Writer, int level, NumberingText numberingText)
+            private static void WriteNumberingLevelTextElement(XmlRawWriter writer, int level, NumberingText numberingText)
             {
-                _Writer.WriteStartElementWord("lvlText");
+                writer.WriteStartElementWord("lvlText");
                 switch (numberingText)
                 {
                     case NumberingText.TrailingParen:
                     {
-                        _Writer.WriteAttributeStringWord("val", "%" + (level + 1) + ")");
+                        writer.WriteAttributeStringWord("val", "%" + (level + 1) + ")");
                         break;
                     }
                     case NumberingText.TrailingPeriod:
                     {
-                        _Writer.WriteAttributeStringWord("val", "%" + (level + 1) + ".");
+                        writer.WriteAttributeStringWord("val", "%" + (level + 1) + ".");
                         break;
                     }
                     case NumberingText.SurroundingParens:
                     {
-                        _Writer.WriteAttributeStringWord("val", "(%" + (level + 1) + ")");
+                        writer.WriteAttributeStringWord("val", "(%" + (level + 1) + ")");
                         break;
                     }
                     case NumberingText.Bullet:
                     {
-                        _Writer.WriteAttributeStringWord("val", "\u2022");
+                        writer.WriteAttributeStringWord("val", "\u2022");
                         break;
                     }
                 }
-                _Writer.WriteEndElement();
+                writer.WriteEndElement();
             }
 
-            private static void WriteNumberingFormatElement(XmlRawWriter _Writer, NumberingFormat numberingFormat)
+            private static void WriteNumberingFormatElement(XmlRawWriter writer, NumberingFormat numberingFormat)
             {
-                _Writer.WriteStartElementWord("numFmt");
+                writer.WriteStartElementWord("numFmt");
                 switch (numberingFormat)
                 {
                     case NumberingFormat.Decimal:
                     {
-                        _Writer.WriteAttributeStringWord("val", "decimal");
+                        writer.WriteAttributeStringWord("val", "decimal");
                         break;
                     }
                     case NumberingFormat.LowerLetter:
                     {
-                        _Writer.WriteAttributeStringWord("val", "lowerLetter");
+                        writer.WriteAttributeStringWord("val", "lowerLetter");
                         break;
                     }
                     case NumberingFormat.LowerRoman:
                     {
-                        _Writer.WriteAttributeStringWord("val", "lowerRoman");
+                        writer.WriteAttributeStringWord("val", "lowerRoman");
                         break;
                     }
                     case NumberingFormat.Bullet:
                     {
-                        _Writer.WriteAttributeStringWord("val", "bullet");
+                        writer.WriteAttributeStringWord("val", "bullet");
                         break;
                     }
                 }
-                _Writer.WriteEndElement();
+                writer.WriteEndElement();
             }
 
-            private static void WriteNumberingJustificationElement(XmlRawWriter _Writer, NumberingJustification numberingJustification)
+            private static void WriteNumberingJustificationElement(XmlRawWriter writer, NumberingJustification numberingJustification)
             {
-                _Writer.WriteStartElementWord("lvlJc");
+                writer.WriteStartElementWord("lvlJc");
                 switch (numberingJustification)
                 {
                     case NumberingJustification.Left:
                     {
-                        _Writer.WriteAttributeStringWord("val", "left");
+                        writer.WriteAttributeStringWord("val", "left");
                         break;
                     }
                     case NumberingJustification.Center:
                     {
-                        _Writer.WriteAttributeStringWord("val", "center");
+                        writer.WriteAttributeStringWord("val", "center");
                         break;
                     }
                 }
-                _Writer.WriteEndElement();
+                writer.WriteEndElement();
             }
 
-            private static void WriteNumberingIndentationElement(XmlRawWriter _Writer, int indentation)
+            private static void WriteNumberingIndentationElement(XmlRawWriter writer, int indentation)
             {
-                _Writer.WriteStartElementWord("ind");
-                _Writer.WriteAttributeStringWord("left", indentation.ToString());
-                _Writer.WriteAttributeStringWord("hanging", "360");
-                _Writer.WriteEndElement();
+                writer.WriteStartElementWord("ind");
+                writer.WriteAttributeStringWord("left", indentation.ToString());
+                writer.WriteAttributeStringWord("hanging", "360");
+                writer.WriteEndElement();
             }
         }
 
@@ -249,8 +249,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             xmlWriter.WriteEndDocument();
             xmlWriter.Flush();
 
-            var rel = new Relation {Path = Path.GetFileName(OutputPath), RelationType = RelationType.Numbering, ID = DocxGenerator.GenerateRelId()};
-            Relation = rel;
+            Relation = new Relation {Path = Path.GetFileName(OutputPath), RelationType = RelationType.Numbering, ID = DocxGenerator.GenerateRelId()};
         }
 
         private void ExistingNumberingPartInsertion(FileStream outputStream)
@@ -316,8 +315,8 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
         private string CreateAbstractNumberingElement(int abstractId)
         {
-            var mutedAbstract = new StringBuilder();
-            var abstractWriter = new XmlRawWriter(mutedAbstract);
+            var abstractNumBuilder = new StringBuilder();
+            var abstractWriter = new XmlRawWriter(abstractNumBuilder);
 
             abstractWriter.WriteStartElementWord("abstractNum");
             abstractWriter.WriteAttributeStringWord("abstractNumId", abstractId.ToString());
@@ -325,13 +324,13 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 
             abstractWriter.Flush();
 
-            return mutedAbstract.ToString();
+            return abstractNumBuilder.ToString();
         }
 
         private string CreateNumElement(int id, int abstractId, NumberingType numberingType)
         {
-            var mutedNum = new StringBuilder();
-            var numWriter = new XmlRawWriter(mutedNum);
+            var numBuilder = new StringBuilder();
+            var numWriter = new XmlRawWriter(numBuilder);
             numWriter.WriteStartElementWord("num");
             numWriter.WriteAttributeStringWord("numId", id.ToString());
             numWriter.WriteStartElementWord("abstractNumId");
@@ -341,7 +340,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
             numWriter.WriteEndElement();
             numWriter.Flush();
 
-            return mutedNum.ToString();
+            return numBuilder.ToString();
         }
 
         private static void WriteNumberingDefinition(XmlRawWriter xmlWriter, NumberingType numberingType)

@@ -225,8 +225,7 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 			}
 
 			writer.Flush();
-			var toReturn = stringBuilder.ToString();
-			return toReturn;
+			return stringBuilder.ToString();
 		}
 
 		private void GenerateDefaultHeading1Style(XmlRawWriter writer, string name, string id)

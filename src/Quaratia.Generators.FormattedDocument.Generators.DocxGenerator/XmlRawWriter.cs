@@ -251,48 +251,44 @@ namespace Quaratia.Generators.FormattedDocument.Generators.DocxGenerator
 	{
 		public static void WriteShallowNode(XmlReader reader, XmlWriter writer)
 		{
+			if (reader == null)
+				throw new ArgumentNullException("reader");
+			if (writer == null)
+				throw new ArgumentNullException("writer");
+			switch (reader.NodeType)
 			{
-				{
-					if (reader == null)
-						throw new ArgumentNullException("reader");
-					if (writer == null)
-						throw new ArgumentNullException("writer");
-					switch (reader.NodeType)
-					{
-						case XmlNodeType.Element:
-							writer.WriteStartElement(reader.Prefix, reader.LocalName, reader.NamespaceURI);
-							writer.WriteAttributes(reader, true);
-							if (reader.IsEmptyElement)
-								writer.WriteEndElement();
-							break;
-						case XmlNodeType.Text:
-							writer.WriteString(reader.Value);
-							break;
-						case XmlNodeType.Whitespace:
-						case XmlNodeType.SignificantWhitespace:
-							writer.WriteWhitespace(reader.Value);
-							break;
-						case XmlNodeType.CDATA:
-							writer.WriteCData(reader.Value);
-							break;
-						case XmlNodeType.EntityReference:
-							writer.WriteEntityRef(reader.Name);
-							break;
-						case XmlNodeType.XmlDeclaration:
-						case XmlNodeType.ProcessingInstruction:
-							writer.WriteProcessingInstruction(reader.Name, reader.Value);
-							break;
-						case XmlNodeType.DocumentType:
-							writer.WriteDocType(reader.Name, reader.GetAttribute("PUBLIC"), reader.GetAttribute("SYSTEM"), reader.Value);
-							break;
-						case XmlNodeType.Comment:
-							writer.WriteComment(reader.Value);
-							break;
-						case XmlNodeType.EndElement:
-							writer.WriteFullEndElement();
-							break;
-					}
-				}
+				case XmlNodeType.Element:
+					writer.WriteStartElement(reader.Prefix, reader.LocalName, reader.NamespaceURI);
+					writer.WriteAttributes(reader, true);
+					if (reader.IsEmptyElement)
+						writer.WriteEndElement();
+					break;
+				case XmlNodeType.Text:
+					writer.WriteString(reader.Value);
+					break;
+				case XmlNodeType.Whitespace:
+				case XmlNodeType.SignificantWhitespace:
+					writer.WriteWhitespace(reader.Value);
+					break;
+				case XmlNodeType.CDATA:
+					writer.WriteCData(reader.Value);
+					break;
+				case XmlNodeType.EntityReference:
+					writer.WriteEntityRef(reader.Name);
+					break;
+				case XmlNodeType.XmlDeclaration:
+				case XmlNodeType.ProcessingInstruction:
+					writer.WriteProcessingInstruction(reader.Name, reader.Value);
+					break;
+				case XmlNodeType.DocumentType:
+					writer.WriteDocType(reader.Name, reader.GetAttribute("PUBLIC"), reader.GetAttribute("SYSTEM"), reader.Value);
+					break;
+				case XmlNodeType.Comment:
+					writer.WriteComment(reader.Value);
+					break;
+				case XmlNodeType.EndElement:
+					writer.WriteFullEndElement();
+					break;
 			}
 		}
 	}
